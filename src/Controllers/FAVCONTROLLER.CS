@@ -7,7 +7,6 @@ namespace Lantavik.Controllers
     using System.IO.IsolatedStorage;
     using System.Windows.Threading;
     using Lantavik.Models;
-    using Lantavik.Models.History;
     using Polenter.Serialization;
     using System.Windows;
 

@@ -5,7 +5,6 @@ namespace Lantavik.Controllers
     using System.Windows.Navigation;
     using System.Windows.Threading;
     using Lantavik.Models;
-    using Lantavik.Models.History;
     using Lantavik.Network;
     using Microsoft.Phone.Tasks;
 

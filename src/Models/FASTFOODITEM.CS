@@ -3,7 +3,6 @@ namespace Lantavik.Models
     using System;
     using System.Xml.Linq;
     using Lantavik.Controllers;
-    using Lantavik.Models.Search;
     using Lantavik.Util;
     using Lantavik.Util.Cache;
 

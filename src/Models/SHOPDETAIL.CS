@@ -6,7 +6,6 @@ namespace Lantavik.Models
     using System.Windows;
     using System.Xml.Linq;
     using Lantavik.Util;
-    using Lantavik.Util.Sync;
 
     public class ShopDetail
     {

@@ -5,7 +5,6 @@ namespace Lantavik.Network
     using System.Text;
     using Microsoft.Phone.Info;
     using Lantavik.Util;
-    using Lantavik.Util.Sync;
     using System.IO.IsolatedStorage;
 
     public class ActivateRequest
