@@ -199,6 +199,29 @@ namespace Lantavik.Util
         }
 
         /// <summary>
+        /// 切换城市：保存设置，更新标题、区域和设置页。
+        /// </summary>
+        public static void SwitchCity(string city)
+        {
+            // The setting must change first, because Addresses.Load reads
+            // UserSettingUtil.City.
+            UserSettingUtil.City = city;
+            // 保存缓存
+            UserSettingUtil.SaveCity();
+            // 更新界面
+            MainPageController.Instance.UpdateTtile();
+
+            // 更新编辑区域
+            Models.Addresses.Load();
+
+            // The settings page may not be open.
+            if (UserSettingUtil.SettingView != null)
+            {
+                UserSettingUtil.SettingView.City.Text = city;
+            }
+        }
+
+        /// <summary>
         /// 发送请求，获得定位城市
         /// </summary>
         private static void ReverseGeoCode()
@@ -237,22 +260,7 @@ namespace Lantavik.Util
                             // again.
                             if (MessageBox.Show("GPS定位您当前在" + city + "，需要切换吗？", "切换城市", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                             {
-                                // The setting must change first, because Addresses.Load reads
-                                // UserSettingUtil.City.
-                                UserSettingUtil.City = city;
-                                // 保存缓存
-                                UserSettingUtil.SaveCity();
-                                // 更新界面
-                                MainPageController.Instance.UpdateTtile();
-
-                                // 更新编辑区域
-                                Models.Addresses.Load();
-                                
-                                // The settings page may not be open.
-                                if (UserSettingUtil.SettingView != null)
-                                {
-                                    UserSettingUtil.SettingView.City.Text = city;
-                                }
+                                SwitchCity(city);
                             }
                         }
                     }
