@@ -1,0 +1,193 @@
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Net.Http;
+using System.Windows;
+using System.Xml.Linq;
+using Lantavik.Controllers;
+using Lantavik.Models;
+using Lantavik.Network;
+using Lantavik.Util;
+using Xunit;
+
+namespace Lantavik.Tests
+{
+    /// <summary>The jobs that talk to the deals server, through the app's controllers and requests.</summary>
+    public class ServerJobTests
+    {
+        private static readonly DealsServer.Data data = Setup.Server.Data;
+
+        public ServerJobTests()
+        {
+            UserSettingUtil.City = "北京";
+            Categories.Load();
+            Addresses.Load();
+            CategoryController.Instance.Load();
+            UserSettingUtil.LoadBanks();
+        }
+
+        private static int CouponShops(string city)
+        {
+            return data.Shops.Count(s => s.City == city && (s.Coupons.Count > 0 || s.BankCoupons.Count > 0));
+        }
+
+        [Fact]
+        public void CouponsPageToTheSecondPageAndStopAtTotal()
+        {
+            CouponController controller = CouponController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            controller.Load();
+            Setup.Pump(() => !controller.Busy);
+            Assert.Equal(10, controller.Items.Count);
+
+            controller.FetchMoreDataCommand.Execute(null);
+            Setup.Pump(() => !controller.Busy);
+            Assert.Equal(CouponShops("北京"), controller.Items.Count);
+
+            controller.FetchMoreDataCommand.Execute(null);
+            Assert.False(controller.Busy);
+
+            controller.Categoty = 1;
+            Setup.Pump(() => !controller.Busy);
+            Assert.NotEmpty(controller.Items);
+            Assert.All(controller.Items, i => Assert.Equal(1, data.Shops.Single(s => s.Id == i.Id).Category / 100));
+        }
+
+        [Fact]
+        public void DealsOfAnAddress()
+        {
+            DealController controller = DealController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            controller.Load();
+            Setup.Pump(() => !controller.Busy);
+            controller.Address = "海淀";
+            Setup.Pump(() => !controller.Busy);
+            var expected = data.Shops.Where(s => s.City == "北京" && s.District == "海淀").SelectMany(s => s.Deals).ToList();
+            Assert.Equal(expected.Count, controller.Items.Count);
+            long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Assert.Equal(expected.Count(d => d.EndTime < now), controller.Items.Count(d => d.Time == "已过期"));
+            Assert.All(controller.Items.Where(d => !d.IsWap), d => Assert.EndsWith("&u=http%3A%2F%2Fimg.deals.example%2F" + d.DealUrl.Split('/').Last() + ".png", d.Image));
+        }
+
+        [Fact]
+        public void AroundWithAndWithoutAPosition()
+        {
+            AroundController controller = AroundController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            Setup.Forget("allow_location");
+            MapUtil.Latitude = MapUtil.Longitude = -1;
+            controller.SearchType = 2;
+            Setup.Pump(() => !controller.Busy);
+            Assert.Equal(10, controller.Items.Count);
+            Assert.All(controller.Items, i => Assert.Equal("", i.Distance));
+
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.CreateFile("allow_location").Dispose();
+            MapUtil.ready = true;
+            MapUtil.Latitude = 39.9042;
+            MapUtil.Longitude = 116.4074;
+            controller.SortType = 2;
+            Setup.Pump(() => !controller.Busy);
+            int near = data.Shops.Count(s => s.City == "北京" && DealsServer.Server.Metres(39.9042, 116.4074, s.Lat, s.Lon) <= 5000);
+            Assert.Equal(System.Math.Min(near, 10), controller.Items.Count);
+            var metres = controller.Items.Select(i => int.Parse(i.Distance.TrimEnd('米'))).ToList();
+            Assert.Equal(metres.OrderBy(m => m), metres);
+
+            controller.SearchType = 1;
+            Setup.Pump(() => !controller.Busy);
+            Assert.All(controller.Items, i => Assert.IsType<DealItem>(i));
+            Setup.Forget("allow_location");
+            MapUtil.ready = false;
+            MapUtil.Latitude = MapUtil.Longitude = -1;
+        }
+
+        [Fact]
+        public void SearchByKeywordCategoryAndAddress()
+        {
+            SearchResultController controller = SearchResultController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            controller.NavigationService = Setup.Navigation();
+
+            controller.SearchByKeyword("火锅", 0);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
+            Assert.All(controller.Items, i => Assert.Contains("火锅", i.LineOne + i.LineTwo));
+
+            controller.SearchByCategory(2, 2);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
+            Assert.Equal(data.Shops.Count(s => s.City == "北京" && s.Category / 100 == 2), controller.Items.Count);
+
+            controller.SearchByAddress("朝阳", 1);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
+            Assert.All(controller.Items, i => Assert.Contains("朝阳", ((DealItem)i).Addr));
+        }
+
+        [Fact]
+        public void ShopDetailLoadsCouponsBankCouponsAndDeals()
+        {
+            DealsServer.Shop shop = data.Shops.First(s => s.City == "北京" && s.Coupons.Count > 0 && s.BankCoupons.Count > 0 && s.Deals.Count > 0);
+            ShopDetailController controller = ShopDetailController.Instance;
+            controller.NavigationService = Setup.Navigation();
+            controller.OpenDetail(new ShopItem { Id = shop.Id, LineOne = shop.Name, Tel = shop.Tel });
+            bool done = false;
+            controller.Load(() => done = true);
+            Setup.Pump(() => done);
+            ShopDetail detail = controller.Data.Detail;
+            Assert.Equal(shop.Address, detail.Address);
+            Assert.Equal(shop.Coupons.Count, detail.Coupons.Count);
+            Assert.Equal(shop.BankCoupons.Count, detail.CardCoupons.Count);
+            Assert.Equal(shop.Deals.Count, detail.Deals.Count);
+            Assert.Equal(shop.Name, detail.Deals[0].Name);
+        }
+
+        [Fact]
+        public void FastFoodListsABrandPageByPage()
+        {
+            FastFoodController controller = FastFoodController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            controller.NavigationService = Setup.Navigation();
+            controller.Open("sevenana", 0);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
+            Assert.Equal(10, controller.Items.Count);
+            controller.FetchMoreDataCommand.Execute(null);
+            Setup.Pump(() => !controller.Busy);
+            Assert.Equal(data.FastFood.Count(f => f.Brand == "sevenana"), controller.Items.Count);
+            Assert.All(controller.Items, i => Assert.Equal("sevenana", i.Brand));
+        }
+
+        [Fact]
+        public void ActivationRegistersTheDeviceOnce()
+        {
+            Setup.Forget("activate");
+            Setup.Server.Registrations.Clear();
+            ActivateRequest.Start();
+            Setup.Pump(() => IsoStore.FileExists("activate"));
+            ActivateRequest.Start();
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(1, Setup.Server.Registrations.Single().Value);
+        }
+
+        [Fact]
+        public void ServerFiltersPagesAndSorts()
+        {
+            Assert.True(DealsServer.Server.Matches(101, 1));
+            Assert.True(DealsServer.Server.Matches(0, 0));
+            Assert.False(DealsServer.Server.Matches(101, 0));
+            Assert.False(DealsServer.Server.Matches(102, 101));
+            Assert.True(DealsServer.Server.Matches(701, 255));
+
+            using (var client = new HttpClient())
+            {
+                string url = "http://www.lantavik.example/search/coupon?method=2&city=%E5%8C%97%E4%BA%AC&q=address:&banks=GDB&cat=255&sort=0&pn=";
+                XElement page1 = XElement.Parse(client.GetStringAsync(url + "1").Result);
+                XElement page2 = XElement.Parse(client.GetStringAsync(url + "2").Result);
+                var names = page1.Descendants("name").Concat(page2.Descendants("name")).Select(n => n.Value).ToList();
+                int total = data.Shops.Count(s => s.City == "北京" && (s.Coupons.Count > 0 || s.BankCoupons.Any(b => b.Bank == "GDB")));
+                Assert.Equal(total, int.Parse(page1.Element("total").Value));
+                Assert.Equal(total, names.Count);
+                Assert.Equal(names.OrderBy(n => n, System.StringComparer.Ordinal), names);
+                Assert.True(total < CouponShops("北京"));
+
+                string geo = client.GetStringAsync("http://ditu.google.cn/maps/geo?output=csv&q=22.55,114.06").Result;
+                Assert.Equal("200,4,中国广东省深圳市", geo);
+            }
+        }
+    }
+}
