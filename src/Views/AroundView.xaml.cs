@@ -83,5 +83,13 @@ namespace Lantavik.Views
             CategoryPicker.SelectedIndex = selectedCategory;
             controller.Categoty = instance.SelectedCategory;
         }
+
+        /// <summary>
+        /// The category page hands its choice back through LoadSelected.
+        /// </summary>
+        private void CategoryLink_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            MainPageController.Instance.OpenView("Category");
+        }
     }
 }

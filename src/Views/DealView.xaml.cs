@@ -98,5 +98,18 @@ namespace Lantavik.Views
                 self.Address = addr;
             }
         }
+
+        /// <summary>
+        /// The category page hands its choice back through LoadSelected.
+        /// </summary>
+        private void CategoryLink_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            MainPageController.Instance.OpenView("Category");
+        }
+
+        private void AddressLink_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            MainPageController.Instance.OpenView("Address");
+        }
     }
 }

@@ -103,5 +103,18 @@ namespace Lantavik.Views
 
             AddressPicker.SelectedIndex = index;
         }
+
+        /// <summary>
+        /// The category page hands its choice back through LoadSelected.
+        /// </summary>
+        private void CategoryLink_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            MainPageController.Instance.OpenView("Category");
+        }
+
+        private void AddressLink_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            MainPageController.Instance.OpenView("Address");
+        }
     }
 }

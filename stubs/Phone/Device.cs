@@ -84,7 +84,8 @@ namespace Lantavik.Phone
             string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             try
             {
-                Dispatcher.Run(() => Act(words));
+                Action act = Resolve(words);
+                Dispatcher.Run(act);
             }
             catch (Exception ex)
             {
@@ -93,34 +94,36 @@ namespace Lantavik.Phone
             if (!Exited) Settle();
         }
 
-        private void Act(string[] w)
+        /// <summary>What a touch does, its target found first; the app's handlers run in it.</summary>
+        private Action Resolve(string[] w)
         {
             switch (w[0])
             {
                 case "tap":
-                    if (w.Length == 2) TapElement(Find(w[1]));
-                    else TapItem(Find(w[1]), w[2]);
-                    break;
+                    UIElement target = Find(w[1]);
+                    if (w.Length == 2) return () => TapElement(target);
+                    return () => TapItem(target, w[2]);
                 case "type":
                     var box = (TextBox)Find(w[1]);
-                    box.RaiseGotFocus();
-                    box.Text = w.Length > 2 ? w[2] : "";
-                    break;
+                    return () =>
+                    {
+                        box.RaiseGotFocus();
+                        box.Text = w.Length > 2 ? w[2] : "";
+                    };
                 case "pick":
-                    ((Selector)Find(w[1])).SelectedIndex = int.Parse(w[2]) - 1;
-                    break;
+                    var picker = (Selector)Find(w[1]);
+                    return () => picker.SelectedIndex = int.Parse(w[2]) - 1;
                 case "pivot":
-                    ((Pivot)Find("Pivot")).SelectedIndex = int.Parse(w[1]) - 1;
-                    break;
+                    var pivot = (Pivot)Find("Pivot");
+                    return () => pivot.SelectedIndex = int.Parse(w[1]) - 1;
                 case "scroll":
-                    ((ItemsControl)Find(w[1])).ScrollViewer.ScrollToEnd();
-                    break;
+                    var list = (ItemsControl)Find(w[1]);
+                    return () => list.ScrollViewer.ScrollToEnd();
                 case "menu":
-                    OpenMenu((ItemsControl)Find(w[1]), w[2]);
-                    break;
+                    var items = (ItemsControl)Find(w[1]);
+                    return () => OpenMenu(items, w[2]);
                 case "back":
-                    Back();
-                    break;
+                    return Back;
                 default:
                     throw new InvalidOperationException("unknown touch " + w[0]);
             }
@@ -187,7 +190,6 @@ namespace Lantavik.Phone
         {
             UIElement found = Visible((UIElement)app.RootFrame.Content)
                 .FirstOrDefault(e => e is FrameworkElement && ((FrameworkElement)e).Name == name);
-            if (found == null) Console.Out.WriteLine("[phone] no visible element " + name);
             if (found == null) throw new InvalidOperationException("no visible element " + name);
             return found;
         }
@@ -251,7 +253,7 @@ namespace Lantavik.Phone
                 if (e is Pivot)
                 {
                     var pivot = (Pivot)e;
-                    output.WriteLine(fe.Name + ": " + (pivot.SelectedIndex + 1) + "/" + pivot.Items.Count);
+                    output.WriteLine(fe.Name + ": " + (pivot.SelectedIndex + 1) + "/" + pivot.Items.Count + " " + ((PivotItem)pivot.SelectedItem).Header);
                 }
                 else if (e is ListPicker)
                 {
