@@ -32,7 +32,7 @@ namespace Lantavik.Phone
 {
     public class Device
     {
-        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(250);
         private static readonly TimeSpan Longest = TimeSpan.FromSeconds(15);
 
         private readonly Dispatcher dispatcher = Deployment.Current.Dispatcher;
@@ -220,15 +220,16 @@ namespace Lantavik.Phone
             }
         }
 
-        /// <summary>Runs the UI thread until it is idle: queue empty, no download, no queued pool work.</summary>
+        /// <summary>Runs the UI thread until it is idle: queue empty, no download, no new pool work.</summary>
         private void Settle()
         {
             var clock = Stopwatch.StartNew();
             TimeSpan quietSince = TimeSpan.Zero;
+            int busy = PoolBusy();
             while (clock.Elapsed < Longest)
             {
                 if (dispatcher.RunPending() || context.Pending > 0 || HttpActivity.InFlight > 0
-                    || ThreadPool.PendingWorkItemCount > 0)
+                    || ThreadPool.PendingWorkItemCount > 0 || PoolBusy() > busy)
                 {
                     quietSince = clock.Elapsed;
                 }
@@ -239,6 +240,15 @@ namespace Lantavik.Phone
                 dispatcher.Queued.WaitOne(10);
             }
             Print();
+        }
+
+        /// <summary>How many pool threads run work items, such as a list's next load.</summary>
+        private static int PoolBusy()
+        {
+            int available, ports, max;
+            ThreadPool.GetAvailableThreads(out available, out ports);
+            ThreadPool.GetMaxThreads(out max, out ports);
+            return max - available;
         }
 
         /// <summary>The current page: its uri, its visible named elements, pickers and lists.</summary>

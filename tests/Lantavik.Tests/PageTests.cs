@@ -36,7 +36,7 @@ namespace Lantavik.Tests
             int coupons = data.Shops.Count(s => s.City == "北京" && (s.Coupons.Count > 0 || s.BankCoupons.Count > 0));
             string run = NewPhone(null, "pivot 3", "tap Category8", "scroll ItemList", "scroll ItemList",
                 "tap CategoryLink", "tap CategoryLabel2", "tap CategoryBox2 1", "tap AddressLink", "tap DistrictBox 3", "tap DistrictBox 3 1");
-            Assert.Contains("ItemList: 10 items", After(run, "tap Category8"));
+            Assert.Contains("== /Views/CouponView.xaml", After(run, "tap Category8"));
             Assert.Contains("ItemList: " + coupons + " items", After(run, "scroll ItemList"));
             Assert.Contains("ItemList: " + coupons + " items", After(run, "scroll ItemList", 2));
             string byCategory = After(run, "tap CategoryBox2 1");

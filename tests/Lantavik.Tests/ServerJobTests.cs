@@ -7,6 +7,7 @@ using Lantavik.Controllers;
 using Lantavik.Models;
 using Lantavik.Network;
 using Lantavik.Util;
+using Lantavik.Util.Cache;
 using Xunit;
 
 namespace Lantavik.Tests
@@ -35,7 +36,7 @@ namespace Lantavik.Tests
         {
             CouponController controller = CouponController.Instance;
             controller.Dispatcher = Deployment.Current.Dispatcher;
-            controller.Load();
+            controller.Categoty = 255;
             Setup.Pump(() => !controller.Busy);
             Assert.Equal(10, controller.Items.Count);
 
@@ -162,6 +163,47 @@ namespace Lantavik.Tests
             ActivateRequest.Start();
             System.Threading.Thread.Sleep(300);
             Assert.Equal(1, Setup.Server.Registrations.Single().Value);
+        }
+
+        [Fact]
+        public void CouponSearchSendsTheChosenBanks()
+        {
+            for (int i = 0; i < 14; i++) UserSettingUtil.SelectedBanks[i] = i == 13;
+            UserSettingUtil.LoadBanks();
+            CouponController controller = CouponController.Instance;
+            controller.Dispatcher = Deployment.Current.Dispatcher;
+            controller.Categoty = 255;
+            Setup.Pump(() => !controller.Busy);
+            controller.FetchMoreDataCommand.Execute(null);
+            Setup.Pump(() => !controller.Busy);
+            for (int i = 0; i < 14; i++) UserSettingUtil.SelectedBanks[i] = true;
+            UserSettingUtil.LoadBanks();
+            int expected = data.Shops.Count(s => s.City == "北京" && (s.Coupons.Count > 0 || s.BankCoupons.Any(b => b.Bank == "GDB")));
+            Assert.Equal(expected, controller.Items.Count);
+            Assert.True(expected < CouponShops("北京"));
+        }
+
+        [Fact]
+        public void ImagesAreDownloadedOnceThenReadFromStorage()
+        {
+            string url = "http://www.deals.example/image?sc=192_120&sct=b&u=cached";
+            string file = "cache/" + MD5.GetHashString(url);
+            IsoStore.SaveToIsoStore(file, new System.IO.MemoryStream(new byte[] { 1, 2, 3 }));
+            ImageCacher.GetCacheImage(url);
+            Setup.Pump(() =>
+            {
+                try { return IsoStore.StreamFileFromIsoStore(file).ReadByte() == 0x89; }
+                catch (System.IO.IOException) { return false; }
+            });
+            System.Threading.Thread.Sleep(200);
+
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                var written = store.GetLastWriteTime(file);
+                ImageCacher.GetCacheImage(url);
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(written, store.GetLastWriteTime(file));
+            }
         }
 
         [Fact]
