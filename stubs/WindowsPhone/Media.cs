@@ -26,7 +26,7 @@ namespace System.Windows.Media
         public Color Color { get; set; }
     }
 
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { None }
 
     public class ImageSource : DependencyObject { }
 

@@ -278,7 +278,7 @@ namespace Microsoft.Phone.Net.NetworkInformation { internal static class Network
 
 namespace System.Device.Location
 {
-    public enum GeoPositionAccuracy { Default, High }
+    public enum GeoPositionAccuracy { Default }
 
     public enum GeoPositionStatus { Ready, Initializing, NoData, Disabled }
 

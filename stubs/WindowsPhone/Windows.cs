@@ -257,7 +257,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     /// <summary>Shows its text on the console; a prompt with a choice reads "ok" or "cancel".</summary>
     public static class MessageBox
