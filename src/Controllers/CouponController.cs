@@ -134,8 +134,8 @@ namespace Lantavik.Controllers
                 return;
             }
             first = false;
-            LoadCategoryItems();
-            LoadAddressItems();
+            LoadCategoryItems(CategoryItems);
+            LoadAddressItems(AddressItems);
         }
 
         private void LoadItems()
@@ -169,23 +169,29 @@ namespace Lantavik.Controllers
             });
         }
 
-        private void LoadAddressItems()
+        /// <summary>
+        /// Fills a picker's address list; DealController's picker shares it.
+        /// </summary>
+        internal static void LoadAddressItems(ObservableCollection<String> items)
         {
             // The "all" entry sits at position 0, so list positions are one ahead of
             // Districts[0].Addresses.
-            AddressItems.Add("全部区域");
+            items.Add("全部区域");
             foreach (String name in Addresses.Districts[0].Addresses)
             {
-                AddressItems.Add(name);
+                items.Add(name);
             }
         }
 
-        private void LoadCategoryItems()
+        /// <summary>
+        /// Fills a picker's category list; DealController's picker shares it.
+        /// </summary>
+        internal static void LoadCategoryItems(ObservableCollection<String> items)
         {
-            CategoryItems.Add("全部分类");
+            items.Add("全部分类");
             foreach (Categories.TopCategory category in Categories.TopCategories)
             {
-                CategoryItems.Add(category.Name);
+                items.Add(category.Name);
                 foreach (Categories.Category child in category.Children)
                 {
                     String name = child.Name;
@@ -200,7 +206,7 @@ namespace Lantavik.Controllers
                     {
                         name = name.Substring(0, 3) + "...";
                     }
-                    CategoryItems.Add(name);
+                    items.Add(name);
                 }
             }
         }

@@ -134,8 +134,8 @@ namespace Lantavik.Controllers
                 return;
             }
             first = false;
-            LoadCategoryItems();
-            LoadAddressItems();
+            CouponController.LoadCategoryItems(CategoryItems);
+            CouponController.LoadAddressItems(AddressItems);
         }
 
         private void LoadItems()
@@ -168,42 +168,6 @@ namespace Lantavik.Controllers
             });
         }
 
-        private void LoadAddressItems()
-        {
-            // The "all" entry sits at position 0, so list positions are one ahead of
-            // Districts[0].Addresses.
-            AddressItems.Add("全部区域");
-            foreach (String name in Addresses.Districts[0].Addresses)
-            {
-                AddressItems.Add(name);
-            }
-        }
-
-        private void LoadCategoryItems()
-        {
-            CategoryItems.Add("全部分类");
-            foreach (Categories.TopCategory category in Categories.TopCategories)
-            {
-                CategoryItems.Add(category.Name);
-                foreach (Categories.Category child in category.Children)
-                {
-                    String name = child.Name;
-                    // Children of 2 characters or fewer get a leading full-width space. Names over
-                    // 4 characters become the first 3 plus "...", so 5 characters turn into 6
-                    // shown. Names of 3 or 4 characters stay as they are.
-                    if (name.Length <= 2)
-                    {
-                        name = '\u3000' + name;
-                    }
-                    else if (name.Length > 4)
-                    {
-                        name = name.Substring(0, 3) + "...";
-                    }
-                    CategoryItems.Add(name);
-                }
-            }
-        }
-        
         // Create the OnPropertyChanged method to raise the event
         public event PropertyChangedEventHandler PropertyChanged;
 

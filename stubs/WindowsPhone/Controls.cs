@@ -69,10 +69,9 @@ namespace System.Windows.Controls
             if (Navigated != null) Navigated(this, e);
         }
 
-        internal bool OnNavigationFailed(NavigationFailedEventArgs e)
+        internal void OnNavigationFailed(NavigationFailedEventArgs e)
         {
             if (NavigationFailed != null) NavigationFailed(this, e);
-            return e.Handled;
         }
     }
 

@@ -54,8 +54,6 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapSource : ImageSource
     {
-        internal byte[] Bytes { get; private set; }
-
         /// <summary>Takes PNG, JPEG or GIF bytes; anything else throws, as the decoder would.</summary>
         public void SetSource(Stream streamSource)
         {
@@ -66,7 +64,6 @@ namespace System.Windows.Media.Imaging
             bool jpeg = bytes.Length > 3 && bytes[0] == 0xFF && bytes[1] == 0xD8;
             bool gif = bytes.Length > 3 && bytes[0] == 'G' && bytes[1] == 'I' && bytes[2] == 'F';
             if (!png && !jpeg && !gif) throw new InvalidOperationException("not an image");
-            Bytes = bytes;
         }
     }
 

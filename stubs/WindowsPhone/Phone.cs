@@ -41,8 +41,6 @@ namespace System.Windows.Navigation
 
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
 
-        public bool CanGoBack { get { return frame.CanGoBack; } }
-
         public bool Navigate(Uri source)
         {
             frame.Navigate(source);

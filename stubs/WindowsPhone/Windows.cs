@@ -336,8 +336,6 @@ namespace System.Windows.Threading
 
         internal WaitHandle Queued { get { return queued; } }
 
-        internal bool IsEmpty { get { return queue.IsEmpty; } }
-
         public bool CheckAccess()
         {
             return Thread == null || Thread == System.Threading.Thread.CurrentThread;
