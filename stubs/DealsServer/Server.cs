@@ -1,7 +1,8 @@
 // Stand-in for the app's servers (www.lantavik.example, www.deals.example, www.dealfinder.example,
 // www.coupons.example, www.deals-app.example and the reverse geocoder). One server answers them
-// all, as ../../../shared/PROTOCOL.md describes, computing each answer from data.json and the
-// request's parameters. The app reaches it as its HTTP proxy, so requests arrive in proxy form.
+// all: the requests that src/Network makes and the image URLs of src/Models, each answer computed
+// from data.json and the request's parameters. The app reaches it as its HTTP proxy, so requests
+// arrive in proxy form.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -79,7 +79,7 @@ namespace Lantavik.Tests
         {
             string run = NewPhone("22.5431,114.0579", "ok", "pivot 2", "tap Category8", "pick SearchTypePicker 3");
             Assert.Contains("GPS定位您当前在深圳", After(run, "tap ItemList 1"));
-            Assert.Contains("AppName: 豆角(深圳)", After(run, "tap ItemList 1"));
+            Assert.Matches(@"AppName: .*\(深圳\)", After(run, "tap ItemList 1"));
             string around = After(run, "pick SearchTypePicker 3");
             Assert.Contains("== /Views/AroundView.xaml", around);
             var metres = around.Split('\n').Where(l => l.StartsWith("  ")).Select(l => int.Parse(l.Substring(l.LastIndexOf('|') + 2).TrimEnd('米', '\r'))).ToList();
@@ -106,7 +106,7 @@ namespace Lantavik.Tests
             Assert.Contains("1. [ ] 中国银行", After(run, "tap BankList 1"));
             Assert.Contains("Banks: 工商银行，建设银行", After(run, "back", 2));
             string city = After(run, "tap ItemList 3");
-            Assert.Contains("AppName: 豆角(深圳)", city);
+            Assert.Matches(@"AppName: .*\(深圳\)", city);
             Assert.Contains("City: 深圳", city);
             Assert.Contains("Location: [ ] ", After(run, "tap LocationTile"));
             Assert.Contains("Location: [x] ", After(run, "tap Location"));

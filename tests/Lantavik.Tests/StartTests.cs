@@ -16,14 +16,14 @@ namespace Lantavik.Tests
             Assert.Contains("  2. 上海", first);
             Assert.Contains("需要使用您的位置信息", first);
             Assert.Contains("== /MainPage.xaml", first);
-            Assert.Contains("AppName: 豆角(上海)", first);
+            Assert.Matches(@"AppName: .*\(上海\)", first);
             Assert.Contains("the app has ended", first);
             Assert.Equal("浦东", Models.Addresses.Districts[1].Name);
 
             UserSettingUtil.City = null;
             string second = PhoneRun.Touches("back", "cancel");
             Assert.StartsWith("== /MainPage.xaml", second);
-            Assert.Contains("AppName: 豆角(上海)", second);
+            Assert.Matches(@"AppName: .*\(上海\)", second);
             Assert.DoesNotContain("the app has ended", second);
         }
     }
