@@ -1,14 +1,7 @@
 using System;
-using System.ComponentModel;
-using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using System.Linq;
-using System.Threading;
-using System.Windows.Threading;
-using System.Windows.Input;
 using Lantavik.Network;
 using Lantavik.Models;
-using Lantavik.Util.AutoLoad;
 
 namespace Lantavik.Controllers
 {
@@ -16,52 +9,9 @@ namespace Lantavik.Controllers
     /// Paged coupon list filtered by address and category. Dispatcher must be set before any load,
     /// because results are applied through it.
     /// </summary>
-    public class CouponController : INotifyPropertyChanged
+    public class CouponController : PagedListController<ShopItem>
     {
         private static CouponController instance = new CouponController();
-
-        public ObservableCollection<ShopItem> Items { get; private set; }
-        public Dispatcher Dispatcher { private get; set; }
-
-        public ObservableCollection<String> AddressItems { get; private set; }
-        public ObservableCollection<String> CategoryItems { get; private set; }
-
-        private readonly DelegateCommand fetchMoreDataCommand;
-        public ICommand FetchMoreDataCommand
-        {
-            get { return fetchMoreDataCommand; }
-        }
-
-        private String address = "";
-        /// <summary>
-        /// Each assignment reloads from the start, even when the value has not changed.
-        /// </summary>
-        public String Address
-        {
-            set
-            {
-                address = value;
-                Refresh();
-            }
-        }
-
-        private int category = 255;
-        public int Categoty
-        {
-            set
-            {
-                category = value;
-                Refresh();
-            }
-        }
-
-        private int listIndex;
-        private int listTotal;
-        private bool first = true;
-        /// <summary>
-        /// Starts true so the fetch-more command does nothing until the first page has arrived.
-        /// </summary>
-        private bool busy = true;
 
         public static CouponController Instance
         {
@@ -71,155 +21,9 @@ namespace Lantavik.Controllers
             }
         }
 
-        public bool Busy
+        protected override void StartRequest(int index, String address, int category, Action<int, IEnumerable<ShopItem>> done)
         {
-            get
-            {
-                return busy;
-            }
-            set
-            {
-                if (busy != value)
-                {
-                    busy = value;
-                    OnPropertyChanged(new PropertyChangedEventArgs("Busy"));
-                }
-            }
-        }
-
-
-        public CouponController()
-        {
-            Items = new ObservableCollection<ShopItem>();
-            CategoryItems = new ObservableCollection<String>();
-            AddressItems = new ObservableCollection<String>();
-            fetchMoreDataCommand = new DelegateCommand(delegate(object a)
-            {
-                // Stops when every item the server reported is loaded or a load is running. Before
-                // the first result both counters are 0, so nothing is fetched.
-                if (listIndex >= listTotal || busy) return;
-                Busy = true;
-                ThreadPool.QueueUserWorkItem(delegate(Object obj)
-                {                    
-                    LoadItems();
-                });
-            });
-            
-        }
-
-        /// <summary>
-        /// Clears Items directly, so it must be called on the thread that owns the bound
-        /// collection.
-        /// </summary>
-        public void Refresh()
-        {
-            Busy = true;
-            Items.Clear();
-            listIndex = listTotal = 0;
-            ThreadPool.QueueUserWorkItem(delegate(Object a)
-            {
-                LoadItems();
-            });
-        }
-
-        /// <summary>
-        /// Runs the first request on the calling thread. The category and address lists are filled
-        /// only once, and Categories.Load must already have run.
-        /// </summary>
-        public void Load()
-        {
-            LoadItems();
-            if (!first)
-            {
-                return;
-            }
-            first = false;
-            LoadCategoryItems(CategoryItems);
-            LoadAddressItems(AddressItems);
-        }
-
-        private void LoadItems()
-        {
-            CouponRequest.Start(listIndex, address, category,
-            delegate(int total, IEnumerable<ShopItem> data)
-            {
-                Dispatcher.BeginInvoke(delegate()
-                {
-                    foreach (ShopItem item in data)
-                    {
-                        // An exception while checking or adding one item skips only that item.
-                        try
-                        {
-                            // Contains compares ShopItem Ids, so an item repeated across pages is
-                            // skipped and not counted in listIndex, the offset used for the next
-                            // request.
-                            if (!Items.Contains(item))
-                            {
-                                Items.Add(item);
-                                ++listIndex;
-                            }
-                        }
-                        catch (Exception)
-                        {
-                        }
-                    }
-                    listTotal = total;
-                    Busy = false;
-                });
-            });
-        }
-
-        /// <summary>
-        /// Fills a picker's address list; DealController's picker shares it.
-        /// </summary>
-        internal static void LoadAddressItems(ObservableCollection<String> items)
-        {
-            // The "all" entry sits at position 0, so list positions are one ahead of
-            // Districts[0].Addresses.
-            items.Add("全部区域");
-            foreach (String name in Addresses.Districts[0].Addresses)
-            {
-                items.Add(name);
-            }
-        }
-
-        /// <summary>
-        /// Fills a picker's category list; DealController's picker shares it.
-        /// </summary>
-        internal static void LoadCategoryItems(ObservableCollection<String> items)
-        {
-            items.Add("全部分类");
-            foreach (Categories.TopCategory category in Categories.TopCategories)
-            {
-                items.Add(category.Name);
-                foreach (Categories.Category child in category.Children)
-                {
-                    String name = child.Name;
-                    // Children of 2 characters or fewer get a leading full-width space. Names over
-                    // 4 characters become the first 3 plus "...", so 5 characters turn into 6
-                    // shown. Names of 3 or 4 characters stay as they are.
-                    if (name.Length <= 2)
-                    {
-                        name = '\u3000' + name;
-                    }
-                    else if (name.Length > 4)
-                    {
-                        name = name.Substring(0, 3) + "...";
-                    }
-                    items.Add(name);
-                }
-            }
-        }
-        
-        // Create the OnPropertyChanged method to raise the event
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            // Copied to a local so an unsubscribe between the null check and the call cannot cause
-            // a null call.
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) handler(this, e);
+            CouponRequest.Start(index, address, category, new CouponRequest.OnComplete(done));
         }
     }
 }

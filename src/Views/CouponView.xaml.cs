@@ -32,7 +32,7 @@ namespace Lantavik.Views
                 if (first)
                 {
                     self.Load();
-                    LoadSelected(self);
+                    self.LoadSelected(2, CategoryPicker, AddressPicker);
                     first = false;
 
                     ItemList.Tap += new EventHandler<System.Windows.Input.GestureEventArgs>(delegate(object sender, System.Windows.Input.GestureEventArgs args)
@@ -50,53 +50,8 @@ namespace Lantavik.Views
                 }
                 // Runs after the first-load block as well, so the first load calls it twice; the
                 // second call finds the picks already cleared.
-                LoadSelected(self);
+                self.LoadSelected(2, CategoryPicker, AddressPicker);
             });
-        }
-
-        private void LoadSelected(CouponController self)
-        {
-            MainPageController parent = MainPageController.Instance;
-            // Picks are applied only while the main page is on tab 2.
-            if (parent.SelectedIndex != 2)
-            {
-                return;
-            }
-            CategoryController instance = CategoryController.Instance;
-            int selectedCategory = instance.SelectedIndex;
-            // SelectedIndex is -1 when no category was picked, and it is reset to -1 after use so
-            // a pick is applied only once.
-            if (selectedCategory >= 0)
-            {
-                instance.SelectedIndex = -1; // set it back
-                CategoryPicker.SelectedIndex = selectedCategory;
-                self.Categoty = instance.SelectedCategory;
-            }
-            AddressController addrInstance = AddressController.Instance;
-            String addr = addrInstance.SelectedAddress;
-            // null means no new address; an empty string clears back to the first entry.
-            if (addr != null)
-            {
-                addrInstance.SelectedAddress = null; // set it back
-                if (addr.Length == 0) // clear
-                {
-                    AddressPicker.SelectedIndex = 0;
-                }
-                else
-                {
-                    ObservableCollection<String> addressItems = self.AddressItems;
-                    int index = addressItems.IndexOf(addr);
-                    // An address not yet in the list is appended and selected, e.g. with 4 entries
-                    // the new one gets index 4.
-                    if (index < 0)
-                    {
-                        addressItems.Add(addr);
-                        index = addressItems.Count - 1;
-                    }
-                    AddressPicker.SelectedIndex = index;
-                }
-                self.Address = addr;
-            }
         }
 
         /// <summary>
