@@ -30,6 +30,10 @@ namespace Lantavik.Controllers
         private int category = 255;
         private int listIndex;
         private int listTotal;
+        /// <summary>
+        /// Counts the restarts of the list, so a response to an earlier request is dropped.
+        /// </summary>
+        private int generation;
 
         private bool first = true;
 
@@ -137,6 +141,7 @@ namespace Lantavik.Controllers
 
             Items.Clear();
             listIndex = listTotal = 0;
+            ++generation;
             ThreadPool.QueueUserWorkItem(a =>
             {
                 LoadItems();
@@ -158,11 +163,16 @@ namespace Lantavik.Controllers
 
         private void LoadItems()
         {
+            int request = generation;
             // listIndex is an item offset; AroundRequest turns it into a page number.
             AroundRequest.Start(searchType, sortType, listIndex, category, (int total, System.Collections.IEnumerable data) =>
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (request != generation)
+                    {
+                        return;
+                    }
                     ListItem item;
                     foreach (Object obj in data)
                     {
@@ -212,7 +222,7 @@ namespace Lantavik.Controllers
                     {
                         str = str.Substring(0, 3) + "...";
                     }
-                    CategoryItems.Add(category.Name);
+                    CategoryItems.Add(str);
                 }
             }
         }

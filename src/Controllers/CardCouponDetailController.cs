@@ -56,7 +56,7 @@ namespace Lantavik.Controllers
         public void GoSMS(bool team)
         {
             // Data must already be set. With name A, address B, tel C and bank D the text starts
-            // "A（B，C）提供D刷卡优惠".
+            // "A（B，C）提供D刷卡优惠"; with only one of B and C, "A（B）" or "A（C）".
             StringBuilder builder = new StringBuilder(Data.ShopName);
             if (Data.ShopAdress.Length > 0)
             {
@@ -64,7 +64,11 @@ namespace Lantavik.Controllers
             }
             if (Data.ShopTel.Length > 0)
             {
-                builder.Append("，" + Data.ShopTel + "）");
+                builder.Append((Data.ShopAdress.Length > 0 ? "，" : "（") + Data.ShopTel);
+            }
+            if (Data.ShopAdress.Length > 0 || Data.ShopTel.Length > 0)
+            {
+                builder.Append("）");
             }
             builder.Append("提供" + Data.Bank + "刷卡优惠");
             builder.Append("，有空没空聚一聚，一起去吧！来源：【豆角优惠】 http://www.deals-app.example");

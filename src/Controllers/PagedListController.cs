@@ -54,6 +54,10 @@ namespace Lantavik.Controllers
 
         private int listIndex;
         private int listTotal;
+        /// <summary>
+        /// Counts the restarts of the list, so a response to an earlier request is dropped.
+        /// </summary>
+        private int generation;
         private bool first = true;
         /// <summary>
         /// Starts true so the fetch-more command does nothing until the first page has arrived.
@@ -105,6 +109,7 @@ namespace Lantavik.Controllers
             Busy = true;
             Items.Clear();
             listIndex = listTotal = 0;
+            ++generation;
             ThreadPool.QueueUserWorkItem(delegate(Object a)
             {
                 LoadItems();
@@ -129,11 +134,16 @@ namespace Lantavik.Controllers
 
         private void LoadItems()
         {
+            int request = generation;
             StartRequest(listIndex, address, category,
             delegate(int total, IEnumerable<T> data)
             {
                 Dispatcher.BeginInvoke(delegate()
                 {
+                    if (request != generation)
+                    {
+                        return;
+                    }
                     foreach (T item in data)
                     {
                         // An exception while checking or adding one item skips only that item.

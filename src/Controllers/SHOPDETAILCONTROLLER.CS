@@ -63,9 +63,12 @@ namespace Lantavik.Controllers
             }
             if (!string.IsNullOrEmpty(data.Tel))
             {
-                sb.Append("，" + data.Tel);
+                sb.Append((string.IsNullOrEmpty(data.Address) ? "（" : "，") + data.Tel);
             }
-            sb.Append("）");
+            if (!string.IsNullOrEmpty(data.Address) || !string.IsNullOrEmpty(data.Tel))
+            {
+                sb.Append("）");
+            }
             sb.Append("，有空没空聚一聚，一起去吧！来源：【优惠通】");
             sb.Append("http://www.lantavik.example/index/shop/" + Data.Id);
 

@@ -35,6 +35,10 @@ namespace Lantavik.Controllers
         private int searchType;
         private int listIndex;
         private int listTotal;
+        /// <summary>
+        /// Counts the restarts of the list, so a response to an earlier request is dropped.
+        /// </summary>
+        private int generation;
 
         /// <summary>
         /// Load fills the category and address lists only on its first call; later calls would
@@ -198,6 +202,7 @@ namespace Lantavik.Controllers
         {
             Items.Clear();
             listIndex = listTotal = 0;
+            ++generation;
             keyword = "";
             address = "";
             category = 255;
@@ -213,6 +218,7 @@ namespace Lantavik.Controllers
 
             Items.Clear();
             listIndex = listTotal = 0;
+            ++generation;
             ThreadPool.QueueUserWorkItem(a =>
             {
                 LoadItems();
@@ -235,6 +241,7 @@ namespace Lantavik.Controllers
 
         private void LoadItems()
         {
+            int request = generation;
             // listIndex is the offset sent to the server. It counts only items actually appended.
             SearchRequest.Start(searchType, keyword, address, listIndex, category, (int total, System.Collections.IEnumerable data) =>
             {
@@ -242,6 +249,10 @@ namespace Lantavik.Controllers
                 // through Dispatcher.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (request != generation)
+                    {
+                        return;
+                    }
                     foreach (Object item in data)
                     {
                         // Duplicates are skipped and do not advance listIndex. For example, a page
@@ -299,7 +310,7 @@ namespace Lantavik.Controllers
                     {
                         str = str.Substring(0, 3) + "...";
                     }
-                    CategoryItems.Add(category.Name);
+                    CategoryItems.Add(str);
                 }
             }
         }

@@ -75,6 +75,7 @@ namespace Lantavik.Models
                 if (!file.FileExists("address"))
                 {
                     StreamResourceInfo info = Application.GetResourceStream(new Uri("Resources/Text/address.txt", UriKind.Relative));
+                    using (info.Stream)
                     using (IsolatedStorageFileStream isoStream = file.CreateFile("address"))
                     {
                         // The file is copied in chunks of 10240 bytes.

@@ -33,6 +33,7 @@ namespace Lantavik.Models
                 if (!userStore.FileExists("category"))
                 {
                     StreamResourceInfo resourceStream = Application.GetResourceStream(new Uri("Resources/Text/category.txt", UriKind.Relative));
+                    using (resourceStream.Stream)
                     using (IsolatedStorageFileStream file = userStore.CreateFile("category"))
                     {
                         int size = 1024;

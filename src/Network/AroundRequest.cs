@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Lantavik.Util;
 using System.Windows;
 using System.Device.Location;
+using System.Globalization;
 
 namespace Lantavik.Network
 {
@@ -73,13 +74,13 @@ namespace Lantavik.Network
                 switch (searchType)
                 {
                     case 0:
-                        url = String.Format(SEARCH_COUPON_URL, city, MapUtil.Latitude, MapUtil.Longitude, UserSettingUtil.Banks, pn + 1, sortType, category);
+                        url = String.Format(CultureInfo.InvariantCulture, SEARCH_COUPON_URL, city, MapUtil.Latitude, MapUtil.Longitude, UserSettingUtil.Banks, pn + 1, sortType, category);
                         break;
                     case 1:
-                        url = String.Format(SEARCH_DEAL_URL, city, MapUtil.Latitude, MapUtil.Longitude, pn, sortType, category);
+                        url = String.Format(CultureInfo.InvariantCulture, SEARCH_DEAL_URL, city, MapUtil.Latitude, MapUtil.Longitude, pn, sortType, category);
                         break;
                     default:
-                        url = String.Format(SEARCH_ALL_URL, city, MapUtil.Latitude, MapUtil.Longitude, pn, sortType, category);
+                        url = String.Format(CultureInfo.InvariantCulture, SEARCH_ALL_URL, city, MapUtil.Latitude, MapUtil.Longitude, pn, sortType, category);
                         break;
                 }
                 client.DownloadStringAsync(new Uri(url), UriKind.Absolute);

@@ -44,8 +44,8 @@ namespace Lantavik.Network
                 }
             };
             string city = System.Net.HttpUtility.UrlEncode(UserSettingUtil.City);
-            name = System.Net.HttpUtility.UrlEncode(name);
-            string url = String.Format(URL, city, name, pn);            
+            string encodedName = System.Net.HttpUtility.UrlEncode(name);
+            string url = String.Format(URL, city, encodedName, pn);            
             wc.DownloadStringAsync(new Uri(url), UriKind.Absolute);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Device.Location;
+using System.Globalization;
 using System.IO.IsolatedStorage;
 using System.Net;
 using System.Windows;
@@ -40,7 +41,7 @@ namespace Lantavik.Util
 
         /// <summary>
         /// Only one pending callback is kept, so a later request replaces an earlier one. It is
-        /// never reset, so it runs again on every accepted position.
+        /// cleared when it runs, so it runs once.
         /// </summary>
         public static OnComplete callback = null;
 
@@ -154,6 +155,7 @@ namespace Lantavik.Util
                         if (callback != null)
                         {
                             callback();
+                            callback = null;
                         }
 
                         // 发送地址反查请求
@@ -180,6 +182,7 @@ namespace Lantavik.Util
                             if (callback != null)
                             {
                                 callback();
+                                callback = null;
                             }
                             break;
                         case GeoPositionStatus.NoData:
@@ -188,6 +191,7 @@ namespace Lantavik.Util
                             if (callback != null)
                             {
                                 callback();
+                                callback = null;
                             }
                             break;
                     }
@@ -272,7 +276,7 @@ namespace Lantavik.Util
 
             // 添加get请求指定
             string url =
-            "http://ditu.google.cn/maps/geo?output=csv&q=" + Latitude + "," + Longitude;
+            "http://ditu.google.cn/maps/geo?output=csv&q=" + Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture);
             // Only errors raised while starting the request reach this catch. A failed download
             // shows up later in e.Result instead.
             try
@@ -282,7 +286,7 @@ namespace Lantavik.Util
             catch (Exception)
             {
                 url =
-                "http://203.208.46.177/maps/geo?output=csv&q=" + Latitude + "," + Longitude;
+                "http://203.208.46.177/maps/geo?output=csv&q=" + Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture);
                 web.DownloadStringAsync(new Uri(url), UriKind.Absolute);
             }
         }

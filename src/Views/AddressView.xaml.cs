@@ -11,6 +11,7 @@ namespace Lantavik.Views
         /// Ensures container wiring runs only once, since SizeChanged fires repeatedly.
         /// </summary>
         private bool first = true;
+        private bool tapEventAdded = false;
 
         public AddressView()
         {
@@ -26,7 +27,13 @@ namespace Lantavik.Views
             // unchanged.
             controller.SelectedAddress = null;
             DistrictBox.DataContext = controller.DistrictItems;
-            AddTapEvent();
+            // Loaded fires again when this page shows after a search, so the handlers are added
+            // once.
+            if (!tapEventAdded)
+            {
+                tapEventAdded = true;
+                AddTapEvent();
+            }
         }
 
         public void AddTapEvent()

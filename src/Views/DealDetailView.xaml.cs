@@ -21,6 +21,7 @@ namespace Lantavik.Views
         private Brush ORANGE_BRUSH = new SolidColorBrush(Color.FromArgb(0xFF, 0xF3, 0x87, 0x0E));
         private Brush WHITE_BRUSH = new SolidColorBrush(Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF));
         private bool disableFav = false;
+        private RoutedEventHandler buyClick;
 
         /// <summary>
         /// Detail page for the deal held by DealDetailController; the favourite button greys out
@@ -56,14 +57,16 @@ namespace Lantavik.Views
 
                 this.Image.Source = ImageCacher.GetCacheImage(data.LargeImage);
 
-                // The handler captures this load's data, and another one is added each time the
-                // page loads.
-                Buy.Click += new RoutedEventHandler(delegate(object d, RoutedEventArgs e)
+                // The handler captures this load's data, so the one an earlier load added is
+                // removed first.
+                Buy.Click -= buyClick;
+                buyClick = new RoutedEventHandler(delegate(object d, RoutedEventArgs e)
                 {
                     WebBrowserTask goTaoBao = new WebBrowserTask();
                     goTaoBao.Uri = new Uri(data.DealUrl);
                     goTaoBao.Show();
                 });
+                Buy.Click += buyClick;
 
                 if (data.IsWap)
                 {

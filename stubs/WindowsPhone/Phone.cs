@@ -109,6 +109,16 @@ namespace Microsoft.Phone.Controls
             Show(page, source);
         }
 
+        /// <summary>
+        /// A launcher (the browser, SMS) leaves the app, and the user comes back at once: the page
+        /// shows again, and Loaded is raised.
+        /// </summary>
+        internal static void ReturnFromTask()
+        {
+            var frame = Application.Current == null ? null : Application.Current.RootVisual as PhoneApplicationFrame;
+            if (frame != null && frame.Content != null) frame.Dispatcher.BeginInvoke(() => ((Page)frame.Content).RaiseLoadedTree());
+        }
+
         private void Show(Page page, Uri source)
         {
             Content = page;
@@ -248,14 +258,22 @@ namespace Microsoft.Phone.Tasks
     {
         public string Body { get; set; }
 
-        public void Show() { Console.Out.WriteLine("[SMS] " + Body); }
+        public void Show()
+        {
+            Console.Out.WriteLine("[SMS] " + Body);
+            Microsoft.Phone.Controls.PhoneApplicationFrame.ReturnFromTask();
+        }
     }
 
     public class WebBrowserTask
     {
         public Uri Uri { get; set; }
 
-        public void Show() { Console.Out.WriteLine("[Browser] " + Uri); }
+        public void Show()
+        {
+            Console.Out.WriteLine("[Browser] " + Uri);
+            Microsoft.Phone.Controls.PhoneApplicationFrame.ReturnFromTask();
+        }
     }
 }
 

@@ -64,7 +64,7 @@ namespace Lantavik.Tests
         {
             var deals = data.Shops.Where(s => s.City == "北京").SelectMany(s => s.Deals).ToList();
             int wap = deals.FindIndex(d => d.IsWap) + 1;
-            string run = NewPhone(null, "pivot 4", "tap Category8", "tap ItemList " + wap, "tap Buy", "tap FavButton", "tap ShareButton");
+            string run = NewPhone(null, "pivot 4", "tap Category8", "tap ItemList " + wap, "tap Buy", "tap FavButton", "tap ShareButton", "tap Buy");
             Assert.Contains("ItemList: 10 items", After(run, "tap Category8"));
             string detail = After(run, "tap ItemList " + wap);
             Assert.Contains("Desc: " + deals[wap - 1].Title, detail);
@@ -72,6 +72,19 @@ namespace Lantavik.Tests
             Assert.Contains("[Browser] http://www.deals.example/deal/" + deals[wap - 1].Id, After(run, "tap Buy"));
             Assert.Contains("[Toast] 收藏成功", After(run, "tap FavButton"));
             Assert.Contains("物价疯涨工资不涨的年代", After(run, "tap ShareButton"));
+            Assert.Single(After(run, "tap Buy", 2).Split('\n'), l => l.StartsWith("[Browser]"));
+        }
+
+        [Fact]
+        public void AddressPageShownAgainAfterItsSearchGoesBackOnce()
+        {
+            Lantavik.Util.UserSettingUtil.City = "北京";
+            Lantavik.Util.UserSettingUtil.SaveCity();
+            Setup.Forget("allow_location");
+            Lantavik.Controllers.AddressController.Instance.SearchType = 2;
+            string run = Touches("cancel", "pivot 3", "tap Category8", "tap AddressLink", "tap DistrictBox 1 2", "back", "tap AllLabel");
+            Assert.Contains("== /Views/SearchResultView.xaml", After(run, "tap DistrictBox 1 2"));
+            Assert.StartsWith("> tap AllLabel\n== /Views/CouponView.xaml", After(run, "tap AllLabel"));
         }
 
         [Fact]

@@ -95,6 +95,17 @@ namespace Lantavik.Tests
             controller.SearchType = 1;
             Setup.Pump(() => !controller.Busy);
             Assert.All(controller.Items, i => Assert.IsType<DealItem>(i));
+
+            controller.SearchType = 2;
+            Setup.Pump(() => !controller.Busy);
+            controller.FetchMoreDataCommand.Execute(null);
+            System.Threading.Thread.Sleep(300);
+            controller.SortType = 0;
+            Setup.Pump(() => !controller.Busy);
+            System.Threading.Thread.Sleep(300);
+            Setup.Pump(() => !controller.Busy);
+            var byName = data.Shops.Where(s => s.City == "北京" && DealsServer.Server.Metres(39.9042, 116.4074, s.Lat, s.Lon) <= 5000).OrderBy(s => s.Name, System.StringComparer.Ordinal);
+            Assert.Equal(byName.Select(s => s.Id).Take(10), controller.Items.Select(i => ((ShopItem)i).Id));
             Setup.Forget("allow_location");
             MapUtil.ready = false;
             MapUtil.Latitude = MapUtil.Longitude = -1;
@@ -118,6 +129,16 @@ namespace Lantavik.Tests
             controller.SearchByAddress("朝阳", 1);
             Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
             Assert.All(controller.Items, i => Assert.Contains("朝阳", ((DealItem)i).Addr));
+
+            controller.SearchByCategory(255, 2);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0);
+            controller.FetchMoreDataCommand.Execute(null);
+            System.Threading.Thread.Sleep(300);
+            controller.Address = "朝阳";
+            Setup.Pump(() => !controller.Busy);
+            System.Threading.Thread.Sleep(300);
+            Setup.Pump(() => !controller.Busy);
+            Assert.Equal(data.Shops.Where(s => s.City == "北京" && s.District == "朝阳").Select(s => s.Id), controller.Items.Select(i => ((ShopItem)i).Id));
         }
 
         [Fact]
@@ -151,6 +172,12 @@ namespace Lantavik.Tests
             Setup.Pump(() => !controller.Busy);
             Assert.Equal(data.FastFood.Count(f => f.Brand == "sevenana"), controller.Items.Count);
             Assert.All(controller.Items, i => Assert.Equal("sevenana", i.Brand));
+
+            data.FastFood.Add(new DealsServer.FastFood { Brand = "七 拿", Id = "spaced", Title = "套餐", Price = "9" });
+            controller.Open("七 拿", 0);
+            Setup.Pump(() => !controller.Busy && controller.Items.Count > 0 && controller.Items[0].Id == "spaced");
+            data.FastFood.RemoveAt(data.FastFood.Count - 1);
+            Assert.Equal("七 拿", controller.Items.Single().Brand);
         }
 
         [Fact]
