@@ -77,7 +77,7 @@ namespace Lantavik.Controllers
         {
             set
             {
-                // Refreshes even when the value is unchanged, unlike Categoty.
+                // Refreshes even when the value is unchanged, unlike Category.
                 this.sortType = value;
                 Refresh();
             }
@@ -92,7 +92,7 @@ namespace Lantavik.Controllers
             }
         }
 
-        public int Categoty
+        public int Category
         {
             set
             {

@@ -39,7 +39,7 @@ namespace Lantavik.Controllers
             this.NavigationService.Navigate(new Uri("/Views/" + name + "View.xaml", UriKind.Relative));
         }
 
-        public void UpdateTtile()
+        public void UpdateTitle()
         {
             if (MainPage != null)
             {

@@ -43,7 +43,7 @@ namespace Lantavik.Controllers
         }
 
         private int category = 255;
-        public int Categoty
+        public int Category
         {
             set
             {
@@ -228,7 +228,7 @@ namespace Lantavik.Controllers
             {
                 instance.SelectedIndex = -1; // set it back
                 categoryPicker.SelectedIndex = selectedCategory;
-                Categoty = instance.SelectedCategory;
+                Category = instance.SelectedCategory;
             }
             AddressController addrInstance = AddressController.Instance;
             String addr = addrInstance.SelectedAddress;

@@ -105,7 +105,7 @@ namespace Lantavik.Controllers
             }
         }
 
-        public int Categoty
+        public int Category
         {
             set
             {

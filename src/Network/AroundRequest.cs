@@ -29,7 +29,7 @@ namespace Lantavik.Network
         {
             // MapUtil.City, Latitude and Longitude are read only inside this callback, after the
             // position request completes.
-            MapUtil.RequestPoistion(() =>
+            MapUtil.RequestPosition(() =>
             {
                 // Converts an item offset to a page number, rounding up. Offset 0 gives 0, 10
                 // gives 1, 11 gives 2. Coupon search sends pn + 1, so offset 10 requests page 2

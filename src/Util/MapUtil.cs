@@ -30,7 +30,7 @@ namespace Lantavik.Util
         public static bool ready = false;
 
         /// <summary>
-        /// Parameterless callback signature shared by RequestPoistion and the watcher handlers.
+        /// Parameterless callback signature shared by RequestPosition and the watcher handlers.
         /// </summary>
         public delegate void OnComplete();
 
@@ -72,7 +72,7 @@ namespace Lantavik.Util
         /// 请求位置，定位完成后回调
         /// </summary>
         /// <param name="onComplete"></param>
-        public static void RequestPoistion(OnComplete onComplete)
+        public static void RequestPosition(OnComplete onComplete)
         {
             // 用过滤的方式返回。
             if (!UserSettingUtil.IsAllowLocation())
@@ -213,7 +213,7 @@ namespace Lantavik.Util
             // 保存缓存
             UserSettingUtil.SaveCity();
             // 更新界面
-            MainPageController.Instance.UpdateTtile();
+            MainPageController.Instance.UpdateTitle();
 
             // 更新编辑区域
             Models.Addresses.Load();

@@ -81,7 +81,7 @@ namespace Lantavik.Views
             }
 
             CategoryPicker.SelectedIndex = selectedCategory;
-            controller.Categoty = instance.SelectedCategory;
+            controller.Category = instance.SelectedCategory;
         }
 
         /// <summary>

@@ -59,19 +59,19 @@ namespace Lantavik.Views
             {
                 case 2:
                     {
-                        CouponController.Instance.Categoty = 255;
+                        CouponController.Instance.Category = 255;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/CouponView.xaml", UriKind.Relative));
                         break;
                     }
                 case 3:
                     {
-                        DealController.Instance.Categoty = 255;
+                        DealController.Instance.Category = 255;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/DealView.xaml", UriKind.Relative));
                         break;
                     }
                 case 1:
                     {
-                        AroundController.Instance.Categoty = 255;
+                        AroundController.Instance.Category = 255;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/AroundView.xaml", UriKind.Relative));
                         break;
                     }

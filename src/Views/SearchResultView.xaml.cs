@@ -69,7 +69,7 @@ namespace Lantavik.Views
                 // -1 marks that no new category is pending.
                 CC.SelectedIndex = -1;
                 CategoryPicker.SelectedIndex = selectedIndex;
-                controller.Categoty = CC.SelectedCategory;
+                controller.Category = CC.SelectedCategory;
             }
 
             AddressController AC = AddressController.Instance;

@@ -28,11 +28,11 @@ namespace Lantavik.Views
             };
 
             // Category1 to Category7 map to indices 0 to 6, which SubCategoryController receives.
-            StackPanel[] categoties = new StackPanel[] {
+            StackPanel[] categories = new StackPanel[] {
                 Category1, Category2, Category3, Category4, Category5, Category6, Category7 };
             for (int i = 0; i < 7; i++)
             {
-                AddCategoryTapEvent(categoties, i);
+                AddCategoryTapEvent(categories, i);
             }
 
             // Category0 has no category page yet and only shows a notice.
@@ -53,9 +53,9 @@ namespace Lantavik.Views
         /// Wiring in a separate method gives each handler its own copy of i; a lambda inside the
         /// for loop would capture the shared loop variable.
         /// </summary>
-        private void AddCategoryTapEvent(StackPanel[] categoties, int i)
+        private void AddCategoryTapEvent(StackPanel[] categories, int i)
         {
-            categoties[i].Tap += (object s, GestureEventArgs e) =>
+            categories[i].Tap += (object s, GestureEventArgs e) =>
             {
                 // searchType is read when the tap happens, not when the handler is attached.
                 SubCategoryController.Instance.Open(i, searchType);

@@ -38,17 +38,17 @@ namespace Lantavik.Views
                         SearchResultController.Instance.SearchByCategory(item.Id, searchType);
                         break;
                     case 1:
-                        // The Categoty setter starts the reload before navigation.
+                        // The Category setter starts the reload before navigation.
                         // AroundController skips it when the category is unchanged.
-                        AroundController.Instance.Categoty = item.Id;
+                        AroundController.Instance.Category = item.Id;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/AroundView.xaml", UriKind.Relative));
                         break;
                     case 2:
-                        CouponController.Instance.Categoty = item.Id;
+                        CouponController.Instance.Category = item.Id;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/CouponView.xaml", UriKind.Relative));
                         break;
                     case 3:
-                        DealController.Instance.Categoty = item.Id;
+                        DealController.Instance.Category = item.Id;
                         MainPageController.Instance.NavigationService.Navigate(new Uri("/Views/DealView.xaml", UriKind.Relative));
                         break;
                 }

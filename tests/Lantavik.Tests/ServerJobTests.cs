@@ -36,7 +36,7 @@ namespace Lantavik.Tests
         {
             CouponController controller = CouponController.Instance;
             controller.Dispatcher = Deployment.Current.Dispatcher;
-            controller.Categoty = 255;
+            controller.Category = 255;
             Setup.Pump(() => !controller.Busy);
             Assert.Equal(10, controller.Items.Count);
 
@@ -47,7 +47,7 @@ namespace Lantavik.Tests
             controller.FetchMoreDataCommand.Execute(null);
             Assert.False(controller.Busy);
 
-            controller.Categoty = 1;
+            controller.Category = 1;
             Setup.Pump(() => !controller.Busy);
             Assert.NotEmpty(controller.Items);
             Assert.All(controller.Items, i => Assert.Equal(1, data.Shops.Single(s => s.Id == i.Id).Category / 100));
@@ -199,7 +199,7 @@ namespace Lantavik.Tests
             UserSettingUtil.LoadBanks();
             CouponController controller = CouponController.Instance;
             controller.Dispatcher = Deployment.Current.Dispatcher;
-            controller.Categoty = 255;
+            controller.Category = 255;
             Setup.Pump(() => !controller.Busy);
             controller.FetchMoreDataCommand.Execute(null);
             Setup.Pump(() => !controller.Busy);
