@@ -63,16 +63,16 @@ namespace Lantavik.Models
                             {
                                 // Only the first two fields are used, so a name containing a comma
                                 // is cut at that comma. A non-numeric id throws FormatException.
-                                String[] es = line.Split(',');
-                                int id = Convert.ToInt32(es[0]);
+                                String[] fields = line.Split(',');
+                                int id = Convert.ToInt32(fields[0]);
                                 if (last == null)
                                 {
-                                    last = new TopCategory(id, es[1]);
+                                    last = new TopCategory(id, fields[1]);
                                     TopCategories.Add(last);
                                 }
                                 else
                                 {
-                                    last.Children.Add(new Category(id, es[1]));
+                                    last.Children.Add(new Category(id, fields[1]));
                                 }
                             }
                             else

@@ -88,14 +88,14 @@ namespace Lantavik.Models
             // The length argument for the name shrinks by 1.5 for each visible icon and is then
             // truncated. For example, 3 icons give 16 - 4.5 = 11.5, which becomes 11, and all 6
             // icons give 7.
-            float lenId = 16;
-            if (CouponIcon == Visibility.Visible) lenId -=  1.5f;
-            if (BankIcon == Visibility.Visible) lenId -= 1.5f;
-            if (GroupIcon == Visibility.Visible) lenId -= 1.5f;
-            if (GiveIcon == Visibility.Visible) lenId -= 1.5f;
-            if (SaveIcon == Visibility.Visible) lenId -= 1.5f;
-            if (DiscountIcon == Visibility.Visible) lenId -= 1.5f;
-            LineOne = XmlUtil.GetString(e, "name", (int)lenId);
+            float nameLength = 16;
+            if (CouponIcon == Visibility.Visible) nameLength -=  1.5f;
+            if (BankIcon == Visibility.Visible) nameLength -= 1.5f;
+            if (GroupIcon == Visibility.Visible) nameLength -= 1.5f;
+            if (GiveIcon == Visibility.Visible) nameLength -= 1.5f;
+            if (SaveIcon == Visibility.Visible) nameLength -= 1.5f;
+            if (DiscountIcon == Visibility.Visible) nameLength -= 1.5f;
+            LineOne = XmlUtil.GetString(e, "name", (int)nameLength);
             LineTwo = XmlUtil.GetString(e, "content", 22);
             // An empty content field falls back to the address.
             if (LineTwo.Length == 0)

@@ -135,21 +135,21 @@ namespace Lantavik.Util
                         // 该值为实验力得到的经验数据。
                         // 左边值为GPS定位出的经纬度，右边乘的数字是根据经验直接得到的，基本
                         // 上大城市均适用，但二三线城市误差预计在300米～800米左右。
-                        double Latitude_t = coordinate.Latitude + 0.007527841;
+                        double latitude = coordinate.Latitude + 0.007527841;
                         // Each fix is shifted before it is stored, e.g. latitude 39.9 becomes
                         // 39.907527841.
-                        double Longitude_t = coordinate.Longitude + 0.012695611;
+                        double longitude = coordinate.Longitude + 0.012695611;
 
                         // 如果过坐标已经比较靠近，则消除抖动，避免修改，尽量减少计算。
-                        if (Math.Abs(Latitude_t - Latitude) <= 0.000000001 && Math.Abs(Longitude_t - Longitude) <= 0.000000001)
+                        if (Math.Abs(latitude - Latitude) <= 0.000000001 && Math.Abs(longitude - Longitude) <= 0.000000001)
                         {
                             return;
                         }
 
                         // The coordinates are written before ready and the callback, so the
                         // callback sees the new fix.
-                        Latitude = Latitude_t;
-                        Longitude = Longitude_t;
+                        Latitude = latitude;
+                        Longitude = longitude;
                         ready = true;
 
                         if (callback != null)

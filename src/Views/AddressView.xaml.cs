@@ -72,7 +72,7 @@ namespace Lantavik.Views
                         ListBox box = (ListBox)panel.Children[1];
 
                         // tile tap event - fold or unfold SubBox
-                        tile.Tap += (object @do, System.Windows.Input.GestureEventArgs fu) =>
+                        tile.Tap += (object sender, System.Windows.Input.GestureEventArgs args) =>
                         {
                             if (box.Visibility == Visibility.Collapsed)
                             {
@@ -100,11 +100,11 @@ namespace Lantavik.Views
         {
             box.SelectionChanged += (object a, SelectionChangedEventArgs b) =>
             {
-                string add = (string)box.SelectedItem;
+                string address = (string)box.SelectedItem;
                 // The first entry of every district except the first drops its first character
                 // before use.
                 if (i > 0 && box.SelectedIndex == 0)
-                    add = add.Substring(1);
+                    address = address.Substring(1);
                 
                 // A non-negative SearchType means this page was opened to run a search directly;
                 // it is reset to -1 so the search happens only once.
@@ -112,11 +112,11 @@ namespace Lantavik.Views
                 {
                     int searchType = controller.SearchType;
                     controller.SearchType = -1;
-                    SearchResultController.Instance.SearchByAddress(add, searchType);
+                    SearchResultController.Instance.SearchByAddress(address, searchType);
                     return;
                 }
 
-                controller.SelectedAddress = add;
+                controller.SelectedAddress = address;
                 this.NavigationService.GoBack();
             };
         }

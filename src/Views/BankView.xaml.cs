@@ -26,8 +26,8 @@ namespace Lantavik.Views
             // least 14 flags, matched by index.
             for (int i = 0; i < 14; ++i)
             {
-                MultiselectItem ci = (MultiselectItem)items[i];
-                ci.IsSelected = banks[i];
+                MultiselectItem item = (MultiselectItem)items[i];
+                item.IsSelected = banks[i];
             }
 
             first = false;
@@ -44,8 +44,8 @@ namespace Lantavik.Views
             ItemCollection items = BankList.Items;
             for (int i = 0; i < 14; ++i)
             {
-                MultiselectItem ci = (MultiselectItem)items[i];
-                banks[i] = ci.IsSelected;
+                MultiselectItem item = (MultiselectItem)items[i];
+                banks[i] = item.IsSelected;
             }
             UserSettingUtil.LoadBanks();
             UserSettingUtil.SaveBank();

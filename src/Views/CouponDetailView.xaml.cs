@@ -86,11 +86,11 @@ namespace Lantavik.Views
         private void DisableFav()
         {
             Uri resourceUri = new Uri("/Resources/Images/btn_fav_gray.png", UriKind.Relative);
-            BitmapImage bi = new BitmapImage(resourceUri);
-            ImageBrush IB = new ImageBrush();
-            IB.ImageSource = bi;
-            IB.Stretch = Stretch.None;
-            FavButton.Background = IB;
+            BitmapImage image = new BitmapImage(resourceUri);
+            ImageBrush brush = new ImageBrush();
+            brush.ImageSource = image;
+            brush.Stretch = Stretch.None;
+            FavButton.Background = brush;
             disableFav = true;
         }
     }

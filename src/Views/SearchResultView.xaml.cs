@@ -47,7 +47,7 @@ namespace Lantavik.Views
                                 DealDetailController.Instance.OpenDetail((DealItem)selectedItem);
                         }
                     };
-                    RefreshButton.Click += (object @as, RoutedEventArgs by) => controller.Refresh();
+                    RefreshButton.Click += (object sender, RoutedEventArgs args) => controller.Refresh();
                 }
                 else
                 {
@@ -62,23 +62,23 @@ namespace Lantavik.Views
         /// </summary>
         private void LoadSelected()
         {
-            CategoryController CC = CategoryController.Instance;
-            int selectedIndex = CC.SelectedIndex;
+            CategoryController categoryController = CategoryController.Instance;
+            int selectedIndex = categoryController.SelectedIndex;
             if (selectedIndex >= 0)
             {
                 // -1 marks that no new category is pending.
-                CC.SelectedIndex = -1;
+                categoryController.SelectedIndex = -1;
                 CategoryPicker.SelectedIndex = selectedIndex;
-                controller.Category = CC.SelectedCategory;
+                controller.Category = categoryController.SelectedCategory;
             }
 
-            AddressController AC = AddressController.Instance;
-            string add = AC.SelectedAddress;
-            if (add != null)
+            AddressController addressController = AddressController.Instance;
+            string address = addressController.SelectedAddress;
+            if (address != null)
             {
-                AC.SelectedAddress = null;
-                ChangeAddress(add);
-                controller.Address = add;
+                addressController.SelectedAddress = null;
+                ChangeAddress(address);
+                controller.Address = address;
             }
         }
 
@@ -92,13 +92,13 @@ namespace Lantavik.Views
                 return;
             }
 
-            ObservableCollection<string> AddressItems = controller.AddressItems;
-            int index = AddressItems.IndexOf(address);
+            ObservableCollection<string> addressItems = controller.AddressItems;
+            int index = addressItems.IndexOf(address);
             // Addresses not yet listed are appended so the picker can show them.
             if (index < 0)
             {
-                AddressItems.Add(address);
-                index = AddressItems.Count - 1;
+                addressItems.Add(address);
+                index = addressItems.Count - 1;
             }
 
             AddressPicker.SelectedIndex = index;

@@ -23,11 +23,11 @@ namespace Lantavik.Views
             // Tap can fire with nothing selected.
             if (item != null)
             {
-                CategoryController cc = CategoryController.Instance;
+                CategoryController categoryController = CategoryController.Instance;
                 // The selection is recorded before dispatch, even when SelectedIndex below matches
                 // no case.
-                cc.SelectedIndex = item.Index;
-                cc.SelectedCategory = item.Id;
+                categoryController.SelectedIndex = item.Index;
+                categoryController.SelectedCategory = item.Id;
 
                 // MainPageController.SelectedIndex picks the target: 0 search results
                 // (SearchByCategory navigates itself), 1 nearby, 2 coupons, 3 deals.

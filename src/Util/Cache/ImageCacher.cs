@@ -56,12 +56,12 @@ namespace Lantavik.Util.Cache
                 var image = kv.Value;
                 string cacheFile = "cache/" + MD5.GetHashString(url);
 
-                AutoResetEvent mre = new AutoResetEvent(false);
-                var pair = new KeyValuePair<string, AutoResetEvent>(cacheFile, mre);
+                AutoResetEvent saved = new AutoResetEvent(false);
+                var pair = new KeyValuePair<string, AutoResetEvent>(cacheFile, saved);
                 var client = new WebClient();
                 client.OpenReadCompleted += OpenReadCompleted;
                 client.OpenReadAsync(new Uri(url), pair);
-                mre.WaitOne(5000);
+                saved.WaitOne(5000);
 
 
                 if (IsoStore.FileExists(cacheFile))
