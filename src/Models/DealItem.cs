@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Lantavik.Util;
 using System.Xml.Linq;
 
