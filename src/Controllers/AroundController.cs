@@ -183,7 +183,7 @@ namespace Lantavik.Controllers
                             item = (ListItem)obj;
                             if (!Items.Contains(item))
                             {
-                                Items.Add((ListItem)obj);
+                                Items.Add(item);
                                 ++listIndex;
                             } 
                         }

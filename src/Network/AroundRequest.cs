@@ -83,7 +83,7 @@ namespace Lantavik.Network
                         url = String.Format(CultureInfo.InvariantCulture, SEARCH_ALL_URL, city, MapUtil.Latitude, MapUtil.Longitude, pn, sortType, category);
                         break;
                 }
-                client.DownloadStringAsync(new Uri(url), UriKind.Absolute);
+                client.DownloadStringAsync(new Uri(url, UriKind.Absolute));
             });
         }
     }

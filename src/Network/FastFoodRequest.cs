@@ -46,7 +46,7 @@ namespace Lantavik.Network
             string city = System.Net.HttpUtility.UrlEncode(UserSettingUtil.City);
             string encodedName = System.Net.HttpUtility.UrlEncode(name);
             string url = String.Format(URL, city, encodedName, pn);            
-            wc.DownloadStringAsync(new Uri(url), UriKind.Absolute);
+            wc.DownloadStringAsync(new Uri(url, UriKind.Absolute));
         }
     }
 }

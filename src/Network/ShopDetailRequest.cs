@@ -46,7 +46,7 @@ namespace Lantavik.Network
             };
             // The city is read when the request starts, not when it completes.
             string url = string.Format(URL, id, UserSettingUtil.City);
-            client.DownloadStringAsync(new Uri(url), UriKind.Absolute);
+            client.DownloadStringAsync(new Uri(url, UriKind.Absolute));
         }
     }
 }

@@ -18,11 +18,11 @@ namespace Lantavik.Util
         /// <summary>
         /// 维度
         /// </summary>
-        public static double Latitude = -1.0f;
+        public static double Latitude = -1.0;
         /// <summary>
         /// 经度
         /// </summary>
-        public static double Longitude = -1.0f;
+        public static double Longitude = -1.0;
 
         /// <summary>
         /// 地理坐标是否可用
@@ -281,13 +281,13 @@ namespace Lantavik.Util
             // shows up later in e.Result instead.
             try
             {
-                web.DownloadStringAsync(new Uri(url), UriKind.Absolute);
+                web.DownloadStringAsync(new Uri(url, UriKind.Absolute));
             }
             catch (Exception)
             {
                 url =
                 "http://203.208.46.177/maps/geo?output=csv&q=" + Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture);
-                web.DownloadStringAsync(new Uri(url), UriKind.Absolute);
+                web.DownloadStringAsync(new Uri(url, UriKind.Absolute));
             }
         }
     }

@@ -48,7 +48,7 @@ namespace Lantavik.Util
         public static void LoadBanks()
         {
             StringBuilder temp = new StringBuilder();
-            for (int i = 0; i < 14; ++i)
+            for (int i = 0; i < allBanks.Length; ++i)
             {
                 bool value = selected[i];
                 if (value)

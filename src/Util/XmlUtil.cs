@@ -47,14 +47,14 @@ namespace Lantavik.Util {
             if (str.Length == 0) {
                 return -1;
             }
-            return Convert.ToInt32(GetString(e, name));
+            return Convert.ToInt32(str);
         }
         public static long GetLong(XElement e, string name) {
             string str = GetString(e, name);
             if (str.Length == 0) {
                 return -1L;
             }
-            return Convert.ToInt64(GetString(e, name));
+            return Convert.ToInt64(str);
         }
         /// <summary>
         /// A missing element gives false. Text other than true/false throws.
@@ -64,7 +64,7 @@ namespace Lantavik.Util {
             if (str.Length == 0) {
                 return false;
             }
-            return Convert.ToBoolean(GetString(e, name));
+            return Convert.ToBoolean(str);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Lantavik.Views
             // Category1 to Category7 map to indices 0 to 6, which SubCategoryController receives.
             StackPanel[] categories = new StackPanel[] {
                 Category1, Category2, Category3, Category4, Category5, Category6, Category7 };
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < categories.Length; i++)
             {
                 AddCategoryTapEvent(categories, i);
             }

@@ -34,11 +34,11 @@ namespace Lantavik.Views
         }
         
         private void About_Tap(object sender, GestureEventArgs e) {
-			MainPageController.Instance.OpenView("About");;
+			MainPageController.Instance.OpenView("About");
 		}
 
         private void City_Tap(object sender, GestureEventArgs e) {
-			MainPageController.Instance.OpenView("City");;
+			MainPageController.Instance.OpenView("City");
 		}
 
         private void Bank_Tap(object sender, GestureEventArgs e) {
