@@ -34,7 +34,9 @@ namespace Lantavik.Util
         }
 
         /// <summary>
-        /// Writes the stream to the path, creating its folder ("cache/") when needed.
+        /// Writes the stream to the path, creating its folder ("cache/") when needed. While another
+        /// download of the same image holds the file open, this copy is dropped: the other one
+        /// writes the same bytes.
         /// </summary>
         public static void SaveToIsoStore(string path, Stream data)
         {
@@ -45,9 +47,15 @@ namespace Lantavik.Util
                 {
                     store.CreateDirectory(folder);
                 }
-                using (IsolatedStorageFileStream stream = store.CreateFile(path))
+                try
                 {
-                    data.CopyTo(stream);
+                    using (IsolatedStorageFileStream stream = store.CreateFile(path))
+                    {
+                        data.CopyTo(stream);
+                    }
+                }
+                catch (IsolatedStorageException)
+                {
                 }
             }
         }

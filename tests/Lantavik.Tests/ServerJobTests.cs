@@ -220,7 +220,7 @@ namespace Lantavik.Tests
             Setup.Pump(() =>
             {
                 try { return IsoStore.StreamFileFromIsoStore(file).ReadByte() == 0x89; }
-                catch (System.IO.IOException) { return false; }
+                catch (IsolatedStorageException) { return false; }
             });
             System.Threading.Thread.Sleep(200);
 
@@ -230,6 +230,15 @@ namespace Lantavik.Tests
                 ImageCacher.GetCacheImage(url);
                 System.Threading.Thread.Sleep(300);
                 Assert.Equal(written, store.GetLastWriteTime(file));
+
+                // A download whose file another download holds open drops its copy, and the app
+                // goes on.
+                string busy = "cache/" + MD5.GetHashString(url + "&busy");
+                using (store.CreateFile(busy))
+                {
+                    ImageCacher.GetCacheImage(url + "&busy");
+                    System.Threading.Thread.Sleep(1000);
+                }
             }
         }
 
