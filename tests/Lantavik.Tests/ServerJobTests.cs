@@ -148,9 +148,10 @@ namespace Lantavik.Tests
             ShopDetailController controller = ShopDetailController.Instance;
             controller.NavigationService = Setup.Navigation();
             controller.OpenDetail(new ShopItem { Id = shop.Id, LineOne = shop.Name, Tel = shop.Tel });
-            bool done = false;
-            controller.Load(() => done = true);
-            Setup.Pump(() => done);
+            // The page loads the detail itself, as the app's one request; a second Load here would
+            // parse beside it on another thread, which the phone's UI thread never does.
+            ShopDetail shown = controller.Data.Detail;
+            Setup.Pump(() => controller.Data.Detail != shown);
             ShopDetail detail = controller.Data.Detail;
             Assert.Equal(shop.Address, detail.Address);
             Assert.Equal(shop.Coupons.Count, detail.Coupons.Count);
